@@ -21,16 +21,31 @@ namespace GarraLix.Addin
         /// instance; null means no user is logged in.
         /// </summary>
         private static DataStore _dataStore = null;                         // the data store, initialized once the user has logged in
-        private readonly static ILog _logger = Log.GetLog(Assembly.GetExecutingAssembly().Location + ".config");
+        private readonly static ILog _logger = GarraLix.Addin.Log.GetLog(Assembly.GetExecutingAssembly().Location + ".config");
 
         public static event EventHandler UserLoggedIn = null;               // event raised any time a user logs in
         public static event EventHandler UserLoggedOut = null;              // event raised any time a user logs out
 
         private Application _excelApplication;
+        private static ClientApplication _instance = null;                  // the instance the add-in's connection code created
 
         public ClientApplication(Application excelApplication)
         {
             _excelApplication = excelApplication;
+            _instance = this;
+            // GarraLix's text in a cell comment is one block: it starts at a delimiter followed by the prefix
+            ExcelUtilities.COMMENT_DELIMITER = "\n";
+            ExcelUtilities.COMMENT_PREFIX = "GarraLix: ";
+        }
+
+        public static ClientApplication Instance
+        {
+            get { return _instance; }
+        }
+
+        public ILog Log
+        {
+            get { return _logger; }
         }
 
 

@@ -58,6 +58,7 @@ namespace GarraLix.Addin
         private CommandBarButton _changePasswordMenuItem;
         private CommandBarButton _logoutMenuItem;
         private CommandBarButton _loginMenuItem;
+        private CommandBarButton _optionsMenuItem;
         private CommandBarButton _helpMenuItem;
         private CommandBarButton _aboutBoxMenuItem;
         private double _excelVersion;
@@ -216,6 +217,12 @@ namespace GarraLix.Addin
             _loginMenuItem.Enabled = true;
             _loginMenuItem.TooltipText = "Login to GarraLix.";
             _loginMenuItem.Click += new _CommandBarButtonEvents_ClickEventHandler(this.loginButton_Click);
+
+            _optionsMenuItem = (CommandBarButton)_GarraLixMenu.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, missing);
+            _optionsMenuItem.BeginGroup = true;
+            _optionsMenuItem.Caption = "&Options...";
+            _optionsMenuItem.TooltipText = "Change your GarraLix options and contacts.";
+            _optionsMenuItem.Click += new _CommandBarButtonEvents_ClickEventHandler(this.optionsButton_Click);
                         
             _helpMenuItem = (CommandBarButton)_GarraLixMenu.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, missing);
             _helpMenuItem.BeginGroup = true;

@@ -128,12 +128,8 @@ namespace GarraLix.Addin
             string existingLocation = Assembly.GetExecutingAssembly().CodeBase;
             String configLocation = existingLocation + @".config";
 
-            // CodeBase is a URI; stripping the scheme leaves a file path on Windows.
-            if (configLocation.StartsWith(@"file:///"))
-            {
-                configLocation = configLocation.Remove(0, @"file:///".Length);
-            }
-            return configLocation;
+            // CodeBase is a URI; its local path is the absolute file path on every system.
+            return new Uri(configLocation).LocalPath;
         }
 
         /// <summary>
