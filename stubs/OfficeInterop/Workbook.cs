@@ -129,7 +129,7 @@ namespace GarraLix.Excel9.Interop
                 foreach (KeyValuePair<long, Cell> pair in sheet.Cells)
                 {
                     Cell cell = pair.Value;
-                    if (cell.Value == null && cell.Comment == null && cell.NumberFormat == Cell.GeneralFormat)
+                    if (cell.Value == null && cell.Comment == null && Cell.GeneralFormat.Equals(cell.NumberFormat))
                     {
                         continue;
                     }
