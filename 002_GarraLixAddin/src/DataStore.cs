@@ -157,6 +157,13 @@ namespace GarraLix.Addin
                 // The URI is quoted so it stays one argument.
                 proc.StartInfo.Arguments = "\"" + uri.AbsoluteUri + "\"";
             }
+            else if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                // Mono's shell cannot open an address, so the desktop's opener starts the browser.
+                proc.StartInfo.FileName = "xdg-open";
+                proc.StartInfo.Arguments = "\"" + uri.AbsoluteUri + "\"";
+                proc.StartInfo.UseShellExecute = false;
+            }
             else
             {
                 proc.StartInfo.FileName = uri.AbsoluteUri;

@@ -271,8 +271,18 @@ namespace GarraLix.Tests
         }
 
         [Fact]
-        public void Job12_HelpOpensOnlyWebAddresses()
+        public void Job12_HelpOpensWebAddressesInTheBrowserAndNothingElse()
         {
+            string mark = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string browser = mark + ".sh";
+            File.WriteAllText(browser, "#!/bin/sh\necho \"$1\" > '" + mark + "'\n");
+            Process.Start("chmod", "+x " + browser).WaitForExit();
+            Environment.SetEnvironmentVariable("BROWSER", browser);
+            new Session().Click("Help");
+            for (int i = 0; i < 100 && !File.Exists(mark); i++)
+                Thread.Sleep(100);
+            Assert.Equal("http://www.garralix.com/1.8/help/", File.ReadAllText(mark).Trim());
+
             Assert.Throws<ApplicationException>(delegate { DataStore.LaunchBrowser("file:///etc/passwd"); });
             Assert.Throws<ApplicationException>(delegate { DataStore.LaunchBrowser("help/index.html"); });
         }
