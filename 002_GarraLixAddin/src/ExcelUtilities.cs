@@ -61,8 +61,9 @@ namespace GarraLix.Addin
         #endregion
 
         /// <summary>
-        /// Must be set, together with COMMENT_PREFIX, before any comment helper runs. Both start
-        /// out null, and DeleteComment indexes the delimiter's first character.
+        /// Set, together with COMMENT_PREFIX, when the add-in starts (ClientApplication's
+        /// constructor), before any comment helper runs; DeleteComment indexes the delimiter's
+        /// first character.
         /// </summary>
         public static string COMMENT_DELIMITER
         {
