@@ -117,14 +117,8 @@ namespace GarraLix.Excel9.Interop
 
         private Range resolveReference(string reference)
         {
-            Worksheet sheet = ActiveSheet;
-            int bang = reference.LastIndexOf('!');
-            if (bang >= 0)
-            {
-                string sheetName = reference.Substring(0, bang).Trim().TrimStart('=').Trim('\'');
-                sheetName = sheetName.Substring(sheetName.IndexOf(']') + 1);
-                sheet = _activeWorkbook.FindSheet(sheetName);
-            }
+            string sheetName = Worksheet.SheetNameOf(reference);
+            Worksheet sheet = sheetName == null ? ActiveSheet : _activeWorkbook.FindSheet(sheetName);
             return sheet.get_Range(reference, System.Type.Missing);
         }
 

@@ -245,27 +245,31 @@ namespace GarraLix.Excel9.Interop
                 return new Range(this, new Area(Math.Min(first.Row, second.Row), Math.Min(first.Column, second.Column),
                     Math.Max(first.LastRow, second.LastRow), Math.Max(first.LastColumn, second.LastColumn)));
             }
-            string reference = Convert.ToString(Cell1).Trim().TrimStart('=');
-            int bang = reference.LastIndexOf('!');
-            if (bang >= 0)
+            string reference = Convert.ToString(Cell1).Trim();
+            string sheetName = SheetNameOf(reference);
+            if (sheetName != null && !string.Equals(sheetName, Name, StringComparison.OrdinalIgnoreCase))
             {
-                string sheetName = reference.Substring(0, bang).Trim('\'');
-                if (sheetName.StartsWith("["))
-                {
-                    sheetName = sheetName.Substring(sheetName.IndexOf(']') + 1);
-                }
-                if (!string.Equals(sheetName, Name, StringComparison.OrdinalIgnoreCase))
-                {
-                    throw new ArgumentException("The reference " + reference + " is not on sheet " + Name);
-                }
-                reference = reference.Substring(bang + 1);
+                throw new ArgumentException("The reference " + reference + " is not on sheet " + Name);
             }
+            reference = reference.Substring(reference.LastIndexOf('!') + 1).TrimStart('=');
             List<Area> areas = new List<Area>();
             foreach (string part in reference.Split(','))
             {
                 areas.Add(Area.Parse(part));
             }
             return new Range(this, areas);
+        }
+
+        /// <summary>The sheet a reference such as "=[Book1]'Sheet 1'!$A$1" names, or null when it names none.</summary>
+        internal static string SheetNameOf(string reference)
+        {
+            int bang = reference.LastIndexOf('!');
+            if (bang < 0)
+            {
+                return null;
+            }
+            string sheetName = reference.Substring(0, bang).Trim().TrimStart('=').Trim('\'');
+            return sheetName.Substring(sheetName.IndexOf(']') + 1);
         }
 
         public Range get_Range(object Cell1)
@@ -358,14 +362,13 @@ namespace GarraLix.Excel9.Interop
         {
             get
             {
-                string reference = _refersTo.TrimStart('=');
-                int bang = reference.LastIndexOf('!');
-                Worksheet sheet = bang < 0 ? null : _names.Workbook.FindSheet(reference.Substring(0, bang).Trim('\''));
+                string sheetName = Worksheet.SheetNameOf(_refersTo);
+                Worksheet sheet = sheetName == null ? null : _names.Workbook.FindSheet(sheetName);
                 if (sheet == null)
                 {
                     throw new InvalidOperationException("The name " + _name + " does not refer to a range");
                 }
-                return sheet.get_Range(reference, Type.Missing);
+                return sheet.get_Range(_refersTo, Type.Missing);
             }
         }
 
