@@ -146,7 +146,6 @@ namespace GarraLix.Addin
 			// _ok
 			// 
 			this._ok.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
-			this._ok.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this._ok.Location = new System.Drawing.Point(249, 321);
 			this._ok.Name = "_ok";
 			this._ok.Size = new System.Drawing.Size(80, 24);
@@ -238,8 +237,8 @@ namespace GarraLix.Addin
 
 		private void _ok_Click(object sender, System.EventArgs e)
 		{
-			// Clears the result preset by the OK button so the form stays open when a check below
-			// fails; it is set to OK again only once the input is accepted.
+			// The OK button sets no DialogResult, so the form stays open when a check below fails;
+			// it is set to OK only once the input is accepted.
 			this.DialogResult = DialogResult.None;
 
 			// The current user is always checked, so one checked item means no other contact was

@@ -104,7 +104,6 @@ namespace GarraLix.Addin
             // _btnPublish
             // 
             this._btnPublish.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right);
-            this._btnPublish.DialogResult = System.Windows.Forms.DialogResult.OK;
             this._btnPublish.Location = new System.Drawing.Point(312, 408);
             this._btnPublish.Name = "_btnPublish";
             this._btnPublish.TabIndex = 2;
@@ -180,8 +179,8 @@ namespace GarraLix.Addin
 
 	    private void buttonPublish_Click(object sender, EventArgs e)
 		{
-		    // DialogResult is set to OK by the Publish button itself, so it is reset here to keep
-		    // the dialog open when a check fails; only a successful publish sets it back to OK.
+		    // The Publish button sets no DialogResult, so the dialog stays open when a check fails;
+		    // only a successful publish sets it to OK.
 		    this.DialogResult = DialogResult.None;
 			if (_selectedRange == null)
 			{

@@ -129,6 +129,26 @@ namespace GarraLix.Tests
         }
 
         [Fact]
+        public void PublishAndEditDialogs_StayOpenAfterARefusedEntry()
+        {
+            _session.LogIn("Rae");
+            cell("A1").Value = 1.0;
+            _session.Select("A1");
+            System.Collections.Generic.List<string> seen = _session.Click("Publish", Ui.Press("Publish"), Ui.Press("OK"),
+                Ui.Fill("Publish", "_txtDescription", "Kept"), Ui.Press("No"), Ui.Press("Publish"), Ui.Press("Yes"));
+            Assert.Contains("Please enter a description", seen[1]);
+            Assert.StartsWith("PublishDialog", seen[4]);
+            Assert.Contains("Publication: Kept, row=1", Session.CommentOf(cell("A1")));
+
+            _session.Click("Edit / Delete Publications", delegate(System.Windows.Forms.Form list)
+            {
+                Ui.Find<System.Windows.Forms.ListView>(list, "_listviewPublications").Items[0].Selected = true;
+                Ui.Press("Edit")(list);
+            }, Ui.Fill("OK", "_textDescription", ""), Ui.Press("OK"), Ui.Fill("OK", "_textDescription", "Renamed"), Ui.Press("Yes"), Ui.Press("Close"));
+            Assert.Contains("Publication: Renamed, row=1", Session.CommentOf(cell("A1")));
+        }
+
+        [Fact]
         public void ConfigFile_IsFoundBesideTheAssembly()
         {
             Assert.Equal("", DataStore.CheckWebServiceStatus().Message);
