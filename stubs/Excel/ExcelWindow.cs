@@ -67,7 +67,6 @@ namespace GarraLix.Excel
             {
                 _grid.Rows[row].HeaderCell.Value = (row + 1).ToString();
             }
-            _grid.CellBeginEdit += delegate { editSensitiveControl().Enabled = false; };
             _grid.CellEndEdit += new DataGridViewCellEventHandler(cellEdited);
             _grid.SelectionChanged += delegate { selectionFromGrid(); };
             _status.Items.Add(_statusLabel);
@@ -106,9 +105,11 @@ namespace GarraLix.Excel
                 }
                 menu.DropDownItems.Add(item);
             }
-            // Buttons are enabled and disabled while the program runs.
+            // Buttons are enabled and disabled while the program runs; control 18 is disabled while
+            // a cell is being edited (Mono raises no CellEndEdit when Escape cancels an edit).
             menu.DropDownOpening += delegate
             {
+                editSensitiveControl().Enabled = !_grid.IsCurrentCellInEditMode;
                 foreach (ToolStripItem item in menu.DropDownItems)
                 {
                     if (item.Tag is CommandBarControl)
@@ -146,7 +147,6 @@ namespace GarraLix.Excel
 
         private void cellEdited(object sender, DataGridViewCellEventArgs e)
         {
-            editSensitiveControl().Enabled = true;
             object text = _grid[e.ColumnIndex, e.RowIndex].Value;
             cellAt(e.RowIndex, e.ColumnIndex).Value = Cell.FromInput(Convert.ToString(text, CultureInfo.InvariantCulture));
             refreshGrid();
