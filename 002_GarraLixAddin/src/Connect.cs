@@ -179,17 +179,11 @@ namespace GarraLix.Addin
             setButtonBitmap(_deleteButton, DELETE_RESOURCE_BITMAP);
             _deleteButton.Click += new _CommandBarButtonEvents_ClickEventHandler(this.deleteButton_Click);
 
+            // Each menu item is its button's own control, whose Click is already handled above.
             _newPublicationMenuItem = (CommandBarButton)_publishButton.Control;
-            _newPublicationMenuItem.Click += new _CommandBarButtonEvents_ClickEventHandler(this.publishButton_Click);
-
             _newSubscriptionMenuItem = (CommandBarButton)_subscribeButton.Control;
-            _newSubscriptionMenuItem.Click += new _CommandBarButtonEvents_ClickEventHandler(this.subscribeButton_Click);
-
             _synchronizeAllMenuItem = (CommandBarButton)_synchronizeButton.Control;
-            _synchronizeAllMenuItem.Click += new _CommandBarButtonEvents_ClickEventHandler(this.synchronizeButton_Click);
-
             _deleteSubscriptionsMenuItem = (CommandBarButton)_deleteButton.Control;
-            _deleteSubscriptionsMenuItem.Click += new _CommandBarButtonEvents_ClickEventHandler(this.deleteButton_Click);
 
             _editDeletePublicationsMenuItem = (CommandBarButton)_GarraLixMenu.Controls.Add(MsoControlType.msoControlButton, missing, missing, missing, missing);
             _editDeletePublicationsMenuItem.BeginGroup = true;

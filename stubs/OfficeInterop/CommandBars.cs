@@ -22,16 +22,14 @@ namespace GarraLix.Office9.Interop
 
     public class CommandBarButton : CommandBarControl
     {
-        private CommandBarButton _control;
-
         public int FaceId;
         public MsoButtonStyle Style = MsoButtonStyle.msoButtonAutomatic;
         public event _CommandBarButtonEvents_ClickEventHandler Click;
 
-        /// <summary>A separate object standing for the button's control; the host never clicks it.</summary>
+        /// <summary>The object the control stands for: for a button, the button itself.</summary>
         public object Control
         {
-            get { return _control ?? (_control = new CommandBarButton()); }
+            get { return this; }
         }
 
         /// <summary>Takes the face from the clipboard; the stand-in menu draws captions only.</summary>

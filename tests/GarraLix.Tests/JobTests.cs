@@ -116,7 +116,7 @@ namespace GarraLix.Tests
             session.LogIn("Erin");
             session.Range("B2:C3").Value = new object[,] { { 1.0, 2.0 }, { 3.0, 4.0 } };
             session.Select("B2:C3");
-            session.Click("Publish", Ui.Fill("Publish", "_txtDescription", "Budget"), Ui.Press("Yes"));
+            Assert.Equal(2, session.Click("Publish", Ui.Fill("Publish", "_txtDescription", "Budget"), Ui.Press("Yes")).Count);
 
             string[] names = session.NamesStartingWith("LIVE_CELL_PUBLICATION_");
             Assert.Equal(4, names.Length);
