@@ -148,10 +148,13 @@ namespace GarraLix.Addin
             if (dialog.ChangedPassword)
             {
                 System.Windows.Forms.MessageBox.Show("Your GarraLix password has been changed.  You will be prompted to login with your new password the next time you use GarraLix.", "GarraLix", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
-                // Dropping the session forces a fresh login with the new password, but
-                // UserLoggedOut is not raised, so the login and logout menu items stay as they
-                // were.
+                // Dropping the session forces a fresh login with the new password; UserLoggedOut
+                // lets the login and logout menu items show it.
                 _dataStore = null;
+                if (UserLoggedOut != null)
+                {
+                    UserLoggedOut(null, null);
+                }
             }
         }
 
@@ -199,13 +202,12 @@ namespace GarraLix.Addin
                                 "GarraLix",
                                 MessageBoxButtons.YesNo,
                                 System.Windows.Forms.MessageBoxIcon.Error);
-                    // Answering No does not cancel; the code goes on to offer a new publication
-                    // for the same selection.
+                    // Either answer ends the command; only Yes synchronizes first.
                     if (getDialogResult == DialogResult.Yes)
                     {
                         Synchronize();
-                        return; 
                     }
+                    return;
                 }
                 if (existingPublication != null)
                 {

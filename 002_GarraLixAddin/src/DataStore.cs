@@ -917,6 +917,14 @@ namespace GarraLix.Addin
                 }
 
                 ArrayList names = getNamesInRange(selectedRange);
+                // A user's own names over the cells, such as a table's, are no publication tags.
+                for (int i = names.Count - 1; i >= 0; i--)
+                {
+                    if (!((Excel.Name) names[i]).Name.StartsWith(PUBLICATION_PREFIX))
+                    {
+                        names.RemoveAt(i);
+                    }
+                }
 
                 // Each published cell carries exactly one name, so a range covering a whole
                 // publication has as many names as cells. A mismatch means extra or missing tags.

@@ -209,7 +209,7 @@ namespace GarraLix.Addin
 				foreach(Contact c in contacts)
 				{
 					// don't add the current user to the list
-					if(_dataStore.User != c)
+					if(!c.Equals(_dataStore.User))
 					{
 						ListViewItem item = new ListViewItem(c.ToString());
 						item.Tag = c;

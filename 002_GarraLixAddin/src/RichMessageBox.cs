@@ -112,9 +112,16 @@ namespace GarraLix.Addin
 
         private void RichMessageBox_Load(object sender, System.EventArgs e)
         {
-            // Assigned through Text, so the string appears as plain text. URLs in it are detected
-            // by the RichTextBox and raise LinkClicked.
-            _richTextBox.Text = _richTextMessage;
+            // Rich text is rendered; any other string appears as plain text. URLs in it are
+            // detected by the RichTextBox and raise LinkClicked.
+            if (_richTextMessage.StartsWith(@"{\rtf"))
+            {
+                _richTextBox.Rtf = _richTextMessage;
+            }
+            else
+            {
+                _richTextBox.Text = _richTextMessage;
+            }
         }
 
         private void _richTextBox_LinkClicked(object sender, LinkClickedEventArgs e)

@@ -123,6 +123,10 @@ namespace GarraLix.Tests
             string id = names[0].Split('_')[3];
             Assert.Contains("LIVE_CELL_PUBLICATION_" + id + "_2_1", names);
             Assert.Contains("Publication: Budget, row=2, column=1", Session.CommentOf(session.Range("B3")));
+
+            new DataLinkWS().DeletePublication(session.Email, Session.Password, int.Parse(id));
+            List<string> seen = session.Click("Publish", Ui.Press("No"));
+            Assert.Contains("must be synchronized", Assert.Single(seen));
         }
 
         [Fact]
@@ -238,9 +242,13 @@ namespace GarraLix.Tests
         {
             Session session = new Session();
             session.LogIn("Jo");
+            Contact self;
+            session.Store.AddContact(session.Email, out self);
             bool before = Preferences.Instance.UpdatePublicationsOnSave;
+            int listed = -1;
             session.Click("Options...", delegate(Form options)
             {
+                listed = Ui.Find<ListView>(options, "_listViewContacts").Items.Count;
                 CheckBox onSave = Ui.Find<CheckBox>(options, "_checkBoxUpdateOnSave");
                 onSave.Checked = !onSave.Checked;
                 Ui.Press("Close")(options);
@@ -249,13 +257,17 @@ namespace GarraLix.Tests
             Assert.Equal(!before, Preferences.Instance.UpdatePublicationsOnSave);
             Preferences.Instance.UpdatePublicationsOnSave = true;
             Preferences.Instance.Save();
+            Assert.Equal(0, listed);
         }
 
         [Fact]
         public void Job11_ChangePasswordRefusesAWrongOneAndResetMailsANewOne()
         {
             Session session = new Session();
-            session.LogIn("Kim");
+            session.Email = Session.SignUp("Kim");
+            session.Click("Logout", Ui.Press("OK"));
+            session.Click("Login", Ui.Fill("Login", "_txtEmail", session.Email, "_txtPassword", Session.Password));
+            Assert.False(session.MenuItem("Login").Enabled);
             List<string> seen = session.Click("Change Password...",
                 Ui.Fill("Change Password", "_txtCurrentPassword", "wrong", "_txtNewPassword", "new1", "_txtConfirmPassword", "new1"),
                 Ui.Press("Close"),
@@ -263,6 +275,7 @@ namespace GarraLix.Tests
                 Ui.Press("OK"));
             Assert.Contains("do not match", seen[1]);
             Assert.Contains("password has been changed", seen[3]);
+            Assert.True(session.MenuItem("Login").Enabled);
             DataStore dataStore;
             Assert.Equal(LoginResultCode.Success, DataStore.Login(session.Email, "new1", session.Excel, out dataStore).Result);
 

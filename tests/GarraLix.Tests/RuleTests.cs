@@ -81,6 +81,8 @@ namespace GarraLix.Tests
             int id = dataStore.AddPublication(cell("A1:B2"), "Whole", new ArrayList());
 
             Assert.Equal(id, dataStore.RangeContainsEntirePublication(cell("A1:B2")).PublicationID);
+            _session.Excel.ActiveWorkbook.Names.Add("Table1", cell("A1:B2"), true, null, null, null, null, null, null, null, null);
+            Assert.Equal(id, dataStore.RangeContainsEntirePublication(cell("A1:B2")).PublicationID);
             Assert.Null(dataStore.RangeContainsEntirePublication(cell("A1:B1")));
             Assert.Null(dataStore.RangeContainsEntirePublication(cell("A1:C2")));
             Assert.Null(dataStore.RangeContainsEntirePublication(cell("D4:E5")));
@@ -146,6 +148,13 @@ namespace GarraLix.Tests
                 Ui.Press("Edit")(list);
             }, Ui.Fill("OK", "_textDescription", ""), Ui.Press("OK"), Ui.Fill("OK", "_textDescription", "Renamed"), Ui.Press("Yes"), Ui.Press("Close"));
             Assert.Contains("Publication: Renamed, row=1", Session.CommentOf(cell("A1")));
+        }
+
+        [Fact]
+        public void RichMessageBox_RendersRichTextAndShowsPlainTextAsIs()
+        {
+            Assert.EndsWith("| Service down today", Ui.Run(delegate { RichMessageBox.Show(@"{\rtf1 Service {\b down} today}"); })[0]);
+            Assert.EndsWith("| Plain {text}", Ui.Run(delegate { RichMessageBox.Show("Plain {text}"); })[0]);
         }
 
         [Fact]
