@@ -103,7 +103,7 @@ namespace GarraLix.Addin
                     null,
                     Marshal.GetActiveObject("Excel.Application"),
                     null).ToString();
-                _excelVersion = double.Parse(ver);
+                _excelVersion = double.Parse(ver, System.Globalization.CultureInfo.InvariantCulture);
             }
             catch (System.Exception exception)
             {
@@ -119,6 +119,9 @@ namespace GarraLix.Addin
             /* normally get this value from registry */
             bool showWelcomeScreen = getShowWelcomeScreen();
 #endif
+            // Set before the splash screen, the add-in's first window: the mode cannot change once
+            // a window exists.
+            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
             if (showWelcomeScreen)
             {
                 splashScreen = new SplashScreen();
@@ -240,7 +243,6 @@ namespace GarraLix.Addin
             AppDomain currentDomain = AppDomain.CurrentDomain;
             currentDomain.UnhandledException += new UnhandledExceptionEventHandler(currentDomain_UnhandledException);
             Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(unhandledExceptionCatcher);
-            Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
 		}
 
 		/// <summary>
@@ -350,6 +352,9 @@ namespace GarraLix.Addin
                 {
                     _logger.Error("Failed to restore clipboard data", exception);
                 }
+                mask.Dispose();
+                bitmap.Dispose();
+                myStream.Dispose();
             }
             catch (System.Exception ex)
             {

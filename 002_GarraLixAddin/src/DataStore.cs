@@ -1349,7 +1349,7 @@ namespace GarraLix.Addin
                     throw new PublicationDeletedException(result.ResultCode, result.ErrorMessage, ranges);
 
                 default:
-                    throw new ArgumentOutOfRangeException(string.Format(@"An unknown error result of '{0}' was received.", result.ToString()));
+                    throw new ArgumentOutOfRangeException(@"result", string.Format(@"An unknown error result of '{0}' was received.", result.ResultCode));
             }
         }
 

@@ -227,11 +227,13 @@ namespace GarraLix.Addin
 
 		private void _addNewContact_Click(object sender, System.EventArgs e)
 		{
-			AddNewContactDlg dlg = new AddNewContactDlg(_dataStore);
-			if (DialogResult.OK == dlg.ShowDialog())
+			using (AddNewContactDlg dlg = new AddNewContactDlg(_dataStore))
 			{
-				// A newly created contact is checked at once so it gets access.
-				_checkedContacts.Items.Add (dlg.NewContact, true);
+				if (DialogResult.OK == dlg.ShowDialog())
+				{
+					// A newly created contact is checked at once so it gets access.
+					_checkedContacts.Items.Add (dlg.NewContact, true);
+				}
 			}
 		}
 

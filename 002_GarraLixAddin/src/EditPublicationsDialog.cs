@@ -210,21 +210,23 @@ namespace GarraLix.Addin
 				{
 					ListViewItem viewItem = _listviewPublications.SelectedItems[0];
 					GarraLixWebService.Publication p = (GarraLixWebService.Publication)viewItem.Tag;					
-					EditPublicationDetailsDialog dlg = new EditPublicationDetailsDialog (p, _dataStore);
-					if (DialogResult.OK == dlg.ShowDialog(this))
+					using (EditPublicationDetailsDialog dlg = new EditPublicationDetailsDialog (p, _dataStore))
 					{
-                        // The server is updated first; the local publication and row change only
-                        // if that call returns without throwing.
-                        using (new WaitCursor())
-                        {
-                            // update the publication server side
-                            _dataStore.UpdatePublication(p, dlg.Description, dlg.Contacts);
+						if (DialogResult.OK == dlg.ShowDialog(this))
+						{
+                            // The server is updated first; the local publication and row change only
+                            // if that call returns without throwing.
+                            using (new WaitCursor())
+                            {
+                                // update the publication server side
+                                _dataStore.UpdatePublication(p, dlg.Description, dlg.Contacts);
 
-                            // update the publication as well as the UI
-                            p.Description = dlg.Description;
-                            viewItem.Text = (string)dlg.Description;
-                            viewItem.Selected = true;
-                        }
+                                // update the publication as well as the UI
+                                p.Description = dlg.Description;
+                                viewItem.Text = (string)dlg.Description;
+                                viewItem.Selected = true;
+                            }
+						}
 					}
 				}
 			}

@@ -157,16 +157,18 @@ namespace GarraLix.Addin
 
 		private void _btnAddNewContact_Click(object sender, System.EventArgs e)
 		{
-			AddNewContactDlg addNewContactDlg = new AddNewContactDlg(_dataStore);
-			if(addNewContactDlg.ShowDialog() == DialogResult.OK)
+			using (AddNewContactDlg addNewContactDlg = new AddNewContactDlg(_dataStore))
 			{
-				ListViewItem newContactItem = new ListViewItem(addNewContactDlg.NewContact.ToString());
-				newContactItem.Tag = addNewContactDlg.NewContact;
-				_listViewContacts.Items.Add(newContactItem);
-				// Sorting after the add keeps the new contact in name order with the loaded ones
-				// before it is selected.
-				_listViewContacts.Sort();
-				newContactItem.Selected = true;
+				if(addNewContactDlg.ShowDialog() == DialogResult.OK)
+				{
+					ListViewItem newContactItem = new ListViewItem(addNewContactDlg.NewContact.ToString());
+					newContactItem.Tag = addNewContactDlg.NewContact;
+					_listViewContacts.Items.Add(newContactItem);
+					// Sorting after the add keeps the new contact in name order with the loaded ones
+					// before it is selected.
+					_listViewContacts.Sort();
+					newContactItem.Selected = true;
+				}
 			}
 		}
 

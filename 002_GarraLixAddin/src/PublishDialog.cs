@@ -277,11 +277,13 @@ namespace GarraLix.Addin
 
 		private void _btnAddNewContact_Click(object sender, EventArgs e)
 		{
-			GarraLix.Addin.AddNewContactDlg dlg = new GarraLix.Addin.AddNewContactDlg(this._dataStore);
-			if (dlg.ShowDialog() == DialogResult.OK)
+			using (GarraLix.Addin.AddNewContactDlg dlg = new GarraLix.Addin.AddNewContactDlg(this._dataStore))
 			{
-				// A new contact has been added, so add it to the checked list box.
-				this._checkedListBoxContacts.Items.Add(dlg.NewContact, true);
+				if (dlg.ShowDialog() == DialogResult.OK)
+				{
+					// A new contact has been added, so add it to the checked list box.
+					this._checkedListBoxContacts.Items.Add(dlg.NewContact, true);
+				}
 			}
 		}
 

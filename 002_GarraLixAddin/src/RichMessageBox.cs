@@ -20,8 +20,10 @@ namespace GarraLix.Addin
         /// </summary>
         public static void Show(string richTextMessage)
         {
-            RichMessageBox box = new RichMessageBox(richTextMessage);
-            box.ShowDialog();
+            using (RichMessageBox box = new RichMessageBox(richTextMessage))
+            {
+                box.ShowDialog();
+            }
         }
         
         // Required designer variable
