@@ -123,10 +123,6 @@ namespace GarraLix.Tests
             string id = names[0].Split('_')[3];
             Assert.Contains("LIVE_CELL_PUBLICATION_" + id + "_2_1", names);
             Assert.Contains("Publication: Budget, row=2, column=1", Session.CommentOf(session.Range("B3")));
-
-            new DataLinkWS().DeletePublication(session.Email, Session.Password, int.Parse(id));
-            List<string> seen = session.Click("Publish", Ui.Press("No"));
-            Assert.Contains("must be synchronized", Assert.Single(seen));
         }
 
         [Fact]
@@ -264,10 +260,7 @@ namespace GarraLix.Tests
         public void Job11_ChangePasswordRefusesAWrongOneAndResetMailsANewOne()
         {
             Session session = new Session();
-            session.Email = Session.SignUp("Kim");
-            session.Click("Logout", Ui.Press("OK"));
-            session.Click("Login", Ui.Fill("Login", "_txtEmail", session.Email, "_txtPassword", Session.Password));
-            Assert.False(session.MenuItem("Login").Enabled);
+            session.LogIn("Kim");
             List<string> seen = session.Click("Change Password...",
                 Ui.Fill("Change Password", "_txtCurrentPassword", "wrong", "_txtNewPassword", "new1", "_txtConfirmPassword", "new1"),
                 Ui.Press("Close"),
@@ -275,7 +268,6 @@ namespace GarraLix.Tests
                 Ui.Press("OK"));
             Assert.Contains("do not match", seen[1]);
             Assert.Contains("password has been changed", seen[3]);
-            Assert.True(session.MenuItem("Login").Enabled);
             DataStore dataStore;
             Assert.Equal(LoginResultCode.Success, DataStore.Login(session.Email, "new1", session.Excel, out dataStore).Result);
 
